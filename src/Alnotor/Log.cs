@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 
@@ -83,16 +84,10 @@ namespace Alnotor
 		/// </summary>
 		public static void WriteStack(string strMessage)
 		{
-			try
-			{
-				//Используем это для того, чтобы получить stack trace текущего исполняемого метода
-				throw new Exception();
-			} 
-			catch (Exception ex)
-			{
-				string strStacktrace = "\n" + GetStackTrace(ex, 0);
+			//Используем это для того, чтобы получить stack trace всего текущего стека вызовов
+			Exception ex = ExceptionDispatchInfo.SetCurrentStackTrace(new Exception());
+			string strStacktrace = strMessage + "\n" + GetStackTrace(ex, 0);
         Write(strStacktrace);
-			}
 		}
 
 
