@@ -342,13 +342,14 @@ namespace Alnotor
 		/// <summary>
 		/// Writes a message to the log if the object is null
 		/// </summary>
+		/// <param name="additionText">Context text written before the null message</param>
 		/// <param name="obj">Object to check</param>
 		/// <param name="objName">Name of the object written to the log</param>
 		public static bool WriteNullReference(string additionText, object obj, string objName)
 		{
 			if (obj == null)
 			{
-				additionText = String.Format("{0} == null!", objName);
+				additionText = (String.IsNullOrEmpty(additionText) ? "" : additionText + ": ") + String.Format("{0} == null!", objName);
 				Write(additionText);
 				return true;
 			}
