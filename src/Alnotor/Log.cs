@@ -106,9 +106,9 @@ namespace Alnotor
 			try
 			{
 				if (!String.IsNullOrEmpty(Thread.CurrentThread.Name))
-					strThreadAppName = (AppDomain.CurrentDomain.FriendlyName.ToString() + "; " + Thread.CurrentThread.Name.ToString() + "; ");
+					strThreadAppName = (AppDomain.CurrentDomain.FriendlyName + "; " + Thread.CurrentThread.Name + "; ");
 				else
-					strThreadAppName = (AppDomain.CurrentDomain.FriendlyName.ToString() + "; " + Thread.CurrentThread.ManagedThreadId.ToString() + "; ");
+					strThreadAppName = (AppDomain.CurrentDomain.FriendlyName + "; " + Thread.CurrentThread.ManagedThreadId + "; ");
 			}
 			catch
 			{
@@ -152,9 +152,7 @@ namespace Alnotor
 		{
 			Log.Write(strText, ex);
 
-			Thread t = Thread.CurrentThread;
-
-			Write("Current thread ID: " + t.ManagedThreadId);
+			Write("Current thread ID: " + Thread.CurrentThread.ManagedThreadId);
 		}
 
 		/// <summary>
@@ -251,7 +249,7 @@ namespace Alnotor
 
 			// Every other public property of the concrete exception type is written, so derived
 			// exceptions add their own fields; properties whose string form is empty are left out.
-			System.Reflection.PropertyInfo[] infoList = ex.GetType().GetProperties();
+			PropertyInfo[] infoList = ex.GetType().GetProperties();
 			foreach (PropertyInfo pi in infoList)
 			{
 				if (excludeNames.Contains(pi.Name))

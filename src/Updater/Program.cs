@@ -48,7 +48,7 @@ namespace Updater
 					if (proc != null)
 					{
             Log.Write("Wait for process terminate: " + processId);
-						Console.WriteLine("Ждем завершения процесса {0}...", processId.ToString());
+						Console.WriteLine("Ждем завершения процесса {0}...", processId);
 						proc.WaitForExit();
 					}
 				}
