@@ -35,8 +35,8 @@ namespace Alnotor
 		/// </summary>
 		public static string SecondFilePath
 		{
-			get { return secondfilePath; }
-			set { secondfilePath = value; }
+			get { return secondFilePath; }
+			set { secondFilePath = value; }
 		}
 
 		/// <summary>
@@ -132,11 +132,11 @@ namespace Alnotor
 				{ }
 
 				// The second file gets the same line only when a path has been set.
-				if (!String.IsNullOrEmpty(secondfilePath))
+				if (!String.IsNullOrEmpty(secondFilePath))
 				{
 					try
 					{
-						using (var outFile2 = new StreamWriter(secondfilePath, true))
+						using (var outFile2 = new StreamWriter(secondFilePath, true))
 							outFile2.WriteLine(strToLogFile);
 					}
 					catch
@@ -204,7 +204,7 @@ namespace Alnotor
 									,"Source"
 									,"TargetSite"
 									,"StackTrace"
-									//Следующие свойства, если их записывать - зацикливают метод Log@ и в итоге - Bus error
+									//Следующие свойства, если их записывать - зацикливают метод Write и в итоге - Bus error
 									,"InnerException"
 								};
 
@@ -284,8 +284,8 @@ namespace Alnotor
 				return "null";
 			else if (value is System.Net.HttpWebResponse)
 			{
-				var webResponce = value as System.Net.HttpWebResponse;
-				return string.Format("Server: {0}, StatusCode: {1},Description: {2}",webResponce.Server, webResponce.StatusCode,webResponce.StatusDescription); 
+				var webResponse = value as System.Net.HttpWebResponse;
+				return string.Format("Server: {0}, StatusCode: {1},Description: {2}",webResponse.Server, webResponse.StatusCode,webResponse.StatusDescription); 
 			}
 			return value.ToString();
 		}
@@ -448,7 +448,7 @@ namespace Alnotor
 		
 		private static bool isInitialized = false;
 
-		private static string secondfilePath = "";
+		private static string secondFilePath = "";
 		private static string lastError = "";
 
 		private static bool writeMessages = false;
